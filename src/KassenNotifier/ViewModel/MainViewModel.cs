@@ -1,0 +1,58 @@
+using Reactive.Bindings;
+using Evreren.KassenNotifier.Type;
+using Evreren.KassenNotifier.View.Page;
+using Evreren.KassenNotifier.ViewModel.Page;
+using Evreren.Library.Config;
+using System.Reactive.Linq;
+
+namespace Evreren.KassenNotifier.ViewModel;
+
+public class MainViewModel
+{
+    public ReactiveProperty<object> MainPage { get; }
+
+    private Evreren.KassenNotifier.ViewModel.Page.JintoriViewModel jinVM;
+
+    public MainViewModel()
+    {
+        var loadingVM = new Evreren.KassenNotifier.ViewModel.Page.LoadingViewModel();
+        this.MainPage = new ReactiveProperty<object>(loadingVM, ReactivePropertyMode.Default);
+        loadingVM.Loaded.Take(1).Subscribe(reset =>
+        {
+            if (reset)
+            {
+                this.MainPage.Value = this.CreateSelectNationViewModel(false);
+            }
+            else
+            {
+                var config = ConfigBase<KassenNotifierConfig>.Get();
+                this.MainPage.Value = this.CreateJintoriViewModel(config.FieldName, config.Attacker, config.Defenseer, config.IsAttacker);
+            }
+        });     
+    }
+
+    private SelectNationViewModel CreateSelectNationViewModel(bool canCancel)
+    {
+        var selectVM = new SelectNationViewModel(canCancel);
+        selectVM.OnSelected.Subscribe((e) =>
+        {
+            this.MainPage.Value = this.CreateJintoriViewModel(e.BttleField.FieldName, e.BttleField.Attacker, e.BttleField.Defenseer, e.IsAttacker);
+        });
+        selectVM.CancelCommand.Subscribe(_ =>
+        {
+            this.MainPage.Value = this.jinVM;
+        });
+        return selectVM;
+    }
+
+    private JintoriViewModel CreateJintoriViewModel(string fieldName, Evreren.Library.Type.Nation attacker, Evreren.Library.Type.Nation defenseer, bool isAttacker)
+    {
+        var isTimer = !fieldName.EndsWith("城合戦");
+        this.jinVM = new JintoriViewModel(fieldName, attacker, defenseer, isAttacker, isTimer);
+        this.jinVM.OpenMenu.Subscribe(_ =>
+        {
+            this.MainPage.Value = this.CreateSelectNationViewModel(true);
+        });
+        return this.jinVM;
+    }
+}
