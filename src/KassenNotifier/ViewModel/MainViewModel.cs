@@ -3,6 +3,7 @@ using Evreren.KassenNotifier.Type;
 using Evreren.KassenNotifier.View.Page;
 using Evreren.KassenNotifier.ViewModel.Page;
 using Evreren.Library.Config;
+using Evreren.Library.Type;
 using System.Reactive.Linq;
 
 namespace Evreren.KassenNotifier.ViewModel;
@@ -11,11 +12,11 @@ public class MainViewModel
 {
     public ReactiveProperty<object> MainPage { get; }
 
-    private Evreren.KassenNotifier.ViewModel.Page.JintoriViewModel jinVM;
+    private JintoriViewModel jinVM;
 
     public MainViewModel()
     {
-        var loadingVM = new Evreren.KassenNotifier.ViewModel.Page.LoadingViewModel();
+        var loadingVM = new LoadingViewModel();
         this.MainPage = new ReactiveProperty<object>(loadingVM, ReactivePropertyMode.Default);
         loadingVM.Loaded.Take(1).Subscribe(reset =>
         {
@@ -45,7 +46,7 @@ public class MainViewModel
         return selectVM;
     }
 
-    private JintoriViewModel CreateJintoriViewModel(string fieldName, Evreren.Library.Type.Nation attacker, Evreren.Library.Type.Nation defenseer, bool isAttacker)
+    private JintoriViewModel CreateJintoriViewModel(string fieldName, Nation attacker, Nation defenseer, bool isAttacker)
     {
         var isTimer = !fieldName.EndsWith("城合戦");
         this.jinVM = new JintoriViewModel(fieldName, attacker, defenseer, isAttacker, isTimer);

@@ -17,7 +17,7 @@ namespace Evreren.KassenNotifier.ViewModel.Page;
 
 public class JintoriViewModel
 {
-    private readonly Evreren.Library.LogObserver.LogObserver logObserver;
+    private readonly LogObserver logObserver;
 
     public NomalJinViewModel AttackerFrontLeft { get; }
 
@@ -147,7 +147,7 @@ public class JintoriViewModel
             string normalClient = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
                 @"KOEI\Nobunaga Online\ChatLog");
 
-            logObserver = new Evreren.Library.LogObserver.LogObserver(new[] { nobun, normalClient }, 5000);
+            logObserver = new LogObserver(new[] { nobun, normalClient }, 5000);
             logObserver.JinChangedObservable.Subscribe(e => JinChanged(e));
             logObserver.TotsugekiObservable.Subscribe(e => TotsugekiOccured(e));
         }
@@ -190,7 +190,7 @@ public class JintoriViewModel
                     .Zip(AttackersPointLetter.Skip(1))
                     .Do(v =>
                     {
-                        if (!int.TryParse(v.Item2, out int match))
+                        if (!int.TryParse(v.Item2, out _))
                         {
                             AttackersPointLetter.Value = v.Item1;
                         }
@@ -200,14 +200,14 @@ public class JintoriViewModel
                     .Zip(DefenseersPointLetter.Skip(1))
                     .Do(v =>
                     {
-                        if (!int.TryParse(v.Item2, out int match))
+                        if (!int.TryParse(v.Item2, out _))
                         {
                             DefenseersPointLetter.Value = v.Item1;
                         }
                     })
                     .Select(_ => true),
                 SenkaRate.Select(_ => true),
-                TotsuDisapearedTime1.Select(_ => true).AsObservable(),
+                TotsuDisapearedTime1.Select(_ => true),
                 TotsuDisapearedTime2.Select(_ => true)
             )
             .Throttle(TimeSpan.FromMilliseconds(200))
@@ -282,13 +282,13 @@ public class JintoriViewModel
             TotsuNextTimeText1.Value = "--:--";
             return;
         }
-        if (this.GetIsInterval(v!.Value))
+        if (this.GetIsInterval(v.Value))
         {
             // 一時間休憩
             TotsuNextTimeText1.Value = "終了";
             return;
         }
-        TotsuNextTimeText1.Value = v!.Value.ToString("HH\\:mm");
+        TotsuNextTimeText1.Value = v.Value.ToString("HH\\:mm");
     }
 
     private void TotsuNextTime2Changed(DateTime? v)
@@ -298,13 +298,13 @@ public class JintoriViewModel
             TotsuNextTimeText2.Value = "--:--";
             return;
         }
-        if (this.GetIsInterval(v!.Value))
+        if (this.GetIsInterval(v.Value))
         {
             // 一時間休憩
             TotsuNextTimeText2.Value = "終了";
             return;
         }
-        TotsuNextTimeText2.Value = v!.Value.ToString("HH\\:mm");
+        TotsuNextTimeText2.Value = v.Value.ToString("HH\\:mm");
     }
 
     private void TotsuSwift1(string item)
@@ -335,7 +335,7 @@ public class JintoriViewModel
     {
         var line1 = $"{DefenseerRearLeft.GetPasteLetter()}{DefenseerMiddleLeft.GetPasteLetter()}{DefenseerFrontLeft.GetPasteLetter()}　{(this.IsGround ? AttackerFrontRight.GetPasteLetter() : "　　　")}{AttackerMiddleRight.GetPasteLetter()}{AttackerRearRight.GetPasteLetter()}";
         var line2 = $"{DefenseerRearCenter.GetPasteLetter()}{DefenseerMiddleCenter.GetPasteLetter()}{DefenseerFrontCenter.GetPasteLetter()}　{(this.IsGround ? AttackerFrontCenter.GetPasteLetter() : "　　　")}{AttackerMiddleCenter.GetPasteLetter()}{AttackerRearCenter.GetPasteLetter()}";
-        var line3 = $"{DefenseerRearRight.GetPasteLetter()}{DefenseerMiddleRight.GetPasteLetter()}{DefenseerFrontRight.GetPasteLetter()}　{(this.IsGround ? AttackerFrontLeft.GetPasteLetter() : "　　　")}{AttackerMiddleLeft.GetPasteLetter()}{AttackerRearLeft.GetPasteLetter()}"; ;
+        var line3 = $"{DefenseerRearRight.GetPasteLetter()}{DefenseerMiddleRight.GetPasteLetter()}{DefenseerFrontRight.GetPasteLetter()}　{(this.IsGround ? AttackerFrontLeft.GetPasteLetter() : "　　　")}{AttackerMiddleLeft.GetPasteLetter()}{AttackerRearLeft.GetPasteLetter()}";
 
         Clipboard.SetText($"{line1}  {line2}  {line3}");
     }
