@@ -48,8 +48,8 @@ public class MainViewModel
 
     private JintoriViewModel CreateJintoriViewModel(string fieldName, Nation attacker, Nation defenseer, bool isAttacker)
     {
-        var isTimer = !fieldName.EndsWith("城合戦");
-        this.jinVM = new JintoriViewModel(fieldName, attacker, defenseer, isAttacker, isTimer);
+        var isGround = !fieldName.EndsWith("城合戦");
+        this.jinVM = new JintoriViewModel(fieldName, attacker, defenseer, isAttacker, isGround);
         this.jinVM.OpenMenu.Subscribe(_ =>
         {
             this.MainPage.Value = this.CreateSelectNationViewModel(true);
