@@ -14,9 +14,9 @@ public class ControlViewModelTests
         Assert.True(konida.IsClose.Value);
         Assert.Matches(@"^49:5\d$", konida.CountDown.Value);
 
-        konida.CountDownSwiftCommand.Execute("up");
+        konida.CountDownShiftCommand.Execute("up");
         Assert.Matches(@"^50:5\d$", konida.CountDown.Value);
-        konida.CountDownSwiftCommand.Execute("down");
+        konida.CountDownShiftCommand.Execute("down");
         Assert.Matches(@"^49:5\d$", konida.CountDown.Value);
 
         konida.ClickKonidaCommand.Execute();

@@ -12,14 +12,14 @@ public class KonidaViewModel
     public ReactiveProperty<DateTime?> NextTime { get; } = new();
 
     public ReactiveCommand ClickKonidaCommand { get; } = new ReactiveCommand();
-    public ReactiveCommand<string> CountDownSwiftCommand { get; } = new ReactiveCommand<string>();
+    public ReactiveCommand<string> CountDownShiftCommand { get; } = new ReactiveCommand<string>();
 
     public ReactiveProperty<string> CountDown { get; } = new("--:--", ReactivePropertyMode.Default);
 
     public KonidaViewModel()
     {
         this.ClickKonidaCommand.Subscribe(() => this.ClickKonida());            
-        this.CountDownSwiftCommand.Subscribe(v => this.CountDownSwift(v));
+        this.CountDownShiftCommand.Subscribe(v => this.CountDownShift(v));
     }
 
     private void ClickKonida()
@@ -37,7 +37,7 @@ public class KonidaViewModel
         }
     }
 
-    private void CountDownSwift(string item)
+    private void CountDownShift(string item)
     {
         if(this.NextTime.Value == null)
         {

@@ -115,9 +115,9 @@ public class JintoriViewModel
 
     public ReactiveCommand TotsuNow2Command { get; } = new();
 
-    public ReactiveCommand<string> TotsuSwift1Command { get; } = new();
+    public ReactiveCommand<string> TotsuShift1Command { get; } = new();
 
-    public ReactiveCommand<string> TotsuSwift2Command { get; } = new();
+    public ReactiveCommand<string> TotsuShift2Command { get; } = new();
 
     public ReactiveCommand CopyJinyouCommand { get; } = new();
 
@@ -232,8 +232,8 @@ public class JintoriViewModel
         TotsuNextTime1.Subscribe(v => TotsuNextTime1Changed(v));
         TotsuNextTime2.Subscribe(v => TotsuNextTime2Changed(v));
 
-        TotsuSwift1Command.Subscribe(item => TotsuSwift1(item));
-        TotsuSwift2Command.Subscribe(item => TotsuSwift2(item));
+        TotsuShift1Command.Subscribe(item => TotsuShift1(item));
+        TotsuShift2Command.Subscribe(item => TotsuShift2(item));
 
         Observable
             .Merge(new List<IObservable<bool>>()
@@ -307,7 +307,7 @@ public class JintoriViewModel
         TotsuNextTimeText2.Value = v.Value.ToString("HH\\:mm");
     }
 
-    private void TotsuSwift1(string item)
+    private void TotsuShift1(string item)
     {
         if (TotsuDisapearedTime1.Value == null)
         {
@@ -319,7 +319,7 @@ public class JintoriViewModel
         TotsuDisapearedTime1.Value = TotsuDisapearedTime1.Value.Value.Add(TimeSpan.FromMinutes(diff));
     }
 
-    private void TotsuSwift2(string item)
+    private void TotsuShift2(string item)
     {
         if (TotsuDisapearedTime2.Value == null)
         {
