@@ -182,7 +182,7 @@ public class JintoriViewModel
 
         CopyJinyouCommand.Subscribe(_ => CopyJinyou());
         CopyExtraCommand.Subscribe(_ => CopyExtra());
-        CalcurateTotsuTimeCommand.Subscribe(_ => CalcurateTotsuTime2());
+        CalcurateTotsuTimeCommand.Subscribe(_ => CalcurateTotsuTime());
 
         Observable
             .Merge(
@@ -213,7 +213,7 @@ public class JintoriViewModel
             .Throttle(TimeSpan.FromMilliseconds(200))
             .Subscribe(_ =>
             {
-                Recalculation2();
+                Recalculation();
             });
 
         Observable
@@ -384,7 +384,7 @@ public class JintoriViewModel
         return (total > 0 || (total == 0 && this.IsAttacker), Math.Abs(total * 2));
     }
 
-    private void CalcurateTotsuTime2()
+    private void CalcurateTotsuTime()
     {
         var isT1Enabled = TotsuNextTime1.Value != null && !this.GetIsInterval(TotsuNextTime1.Value.Value);
         var isT2Enabled = TotsuNextTime2.Value != null && !this.GetIsInterval(TotsuNextTime2.Value.Value);
@@ -759,7 +759,7 @@ public class JintoriViewModel
         return this.IsAttacker ? (attackersPoint / defenseersPoint) : (defenseersPoint / attackersPoint);
     }
 
-    private void Recalculation2()
+    private void Recalculation()
     {
         var ratio = this.GetRatio();
 
